@@ -1,6 +1,9 @@
 // Stand-in of the TORDANEX back-end service, which is not part of this project: a small working
-// replacement that holds users and sessions in memory. Errors are answered as {"error": "..."}.
+// replacement that holds users and sessions in memory, and works on the orders, boxes and earlier
+// assignments of data.json (new assignments are kept in memory). Errors are answered as
+// {"error": "..."}.
 using System.Security.Cryptography;
+using System.Text.Json;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Services.AddCors(options => options.AddDefaultPolicy(policy =>
@@ -14,6 +17,8 @@ var users = new Dictionary<string, User>
 	[seed["UserName"]!] = new(seed["Password"]!, seed.GetSection("Roles").Get<string[]>()!)
 };
 var sessions = new Dictionary<string, string>();
+var data = JsonSerializer.Deserialize<Data>(
+	File.ReadAllText(Path.Combine(app.Environment.ContentRootPath, "data.json")), JsonSerializerOptions.Web)!;
 var gate = new object();
 
 IResult Error(string message, int status) => Results.Json(new { error = message }, statusCode: status);
@@ -61,8 +66,73 @@ app.MapGet("/currentuser", (HttpRequest request) =>
 	}
 });
 
+app.MapPost("/assignboxtoorder", async (HttpRequest request) =>
+{
+	var json = await new StreamReader(request.Body).ReadToEndAsync();
+	lock (gate)
+	{
+		var (userName, refusal) = Authorize(request);
+		if (refusal != null)
+			return refusal;
+		AssignRequest? body;
+		try
+		{
+			body = JsonSerializer.Deserialize<AssignRequest>(json, JsonSerializerOptions.Web);
+		}
+		catch (JsonException)
+		{
+			return Error("Request body must be a valid JSON", 400);
+		}
+		if (string.IsNullOrEmpty(body?.OrderNumber) || string.IsNullOrEmpty(body.Obu))
+			return Error("Request body must contain orderNumber and obu", 400);
+
+		var order = data.Orders.Find(o => o.OrderNumber == body.OrderNumber);
+		if (order == null)
+			return Error("Order not found", 404);
+		if (!data.Boxes.Contains(body.Obu))
+			return Error("Box not found", 404);
+		if (data.Assignments.Any(a => a.Obu == body.Obu))
+			return Error("Box already assigned", 409);
+		if (!order.Paid)
+			return Error("Order is not paid", 402);
+		if (!order.Open)
+			return Error("Order is not open", 409);
+		var positions = order.Positions.Where(p => p.Product == "MB.ES-IT-PT-FR").ToList();
+		if (positions.Count == 0)
+			return Error("Order does not contain MB.ES-IT-PT-FR", 422);
+		// The order's n-th assignment serves its n-th position.
+		var served = data.Assignments.Count(a => a.OrderNumber == order.OrderNumber);
+		if (served == positions.Count)
+			return Error("Order already fullfilled", 409);
+		if (!order.Pickup && !body.Force)
+			return Error("Order is not a pickup order", 412);
+
+		var assignment = new Assignment(order.OrderNumber, body.Obu, userName!, DateTime.Now);
+		data.Assignments.Add(assignment);
+		return Results.Ok(new
+		{
+			orderNumber = order.OrderNumber,
+			obu = body.Obu,
+			positions[served].LicensePlate,
+			positions[served].Country,
+			timeStamp = assignment.Time,
+			boxesOpen = positions.Count - served - 1
+		});
+	}
+});
+
 app.Run();
 
 record User(string Password, string[] Roles);
 
 record Credentials(string? UserName, string? Password);
+
+record Position(string Product, string LicensePlate, string Country);
+
+record Order(string OrderNumber, bool Paid, bool Open, bool Pickup, Position[] Positions);
+
+record Assignment(string OrderNumber, string Obu, string Username, DateTime Time);
+
+record Data(List<Order> Orders, List<string> Boxes, List<Assignment> Assignments);
+
+record AssignRequest(string? OrderNumber, string? Obu, bool Force);
