@@ -121,6 +121,26 @@ app.MapPost("/assignboxtoorder", async (HttpRequest request) =>
 	}
 });
 
+app.MapGet("/boxstatistics", (HttpRequest request) =>
+{
+	lock (gate)
+	{
+		var (_, refusal) = Authorize(request, superuser: true);
+		return refusal ?? Results.Ok(data.Assignments.GroupBy(a => a.Time.Date).OrderBy(day => day.Key)
+			.Select(day => new { date = day.Key, count = day.Count() }).ToList());
+	}
+});
+
+app.MapGet("/boxstatistics/{day}", (HttpRequest request, DateOnly day) =>
+{
+	lock (gate)
+	{
+		var (_, refusal) = Authorize(request, superuser: true);
+		return refusal ?? Results.Ok(data.Assignments.Where(a => DateOnly.FromDateTime(a.Time) == day)
+			.Select(a => new { a.Time, a.Obu, a.Username }).ToList());
+	}
+});
+
 app.Run();
 
 record User(string Password, string[] Roles);
