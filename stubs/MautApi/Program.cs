@@ -35,7 +35,7 @@ IResult Error(string message, int status) => Results.Json(new { error = message 
 	return (userName, null);
 }
 
-app.MapPost("/login", (Credentials credentials) =>
+app.MapPost("/login", (Account credentials) =>
 {
 	lock (gate)
 	{
@@ -63,6 +63,46 @@ app.MapGet("/currentuser", (HttpRequest request) =>
 	{
 		var (userName, refusal) = Authorize(request);
 		return refusal ?? Results.Ok(new { userName, roles = users[userName!].Roles });
+	}
+});
+
+app.MapGet("/users", (HttpRequest request) =>
+{
+	lock (gate)
+	{
+		var (_, refusal) = Authorize(request, superuser: true);
+		return refusal ?? Results.Ok(users.Select(user => new { username = user.Key, user.Value.Roles }).ToList());
+	}
+});
+
+app.MapPost("/users", (HttpRequest request, Account account) =>
+{
+	lock (gate)
+	{
+		var (_, refusal) = Authorize(request, superuser: true);
+		if (refusal != null)
+			return refusal;
+		if (string.IsNullOrEmpty(account.UserName) || string.IsNullOrEmpty(account.Password))
+			return Error("Request body must contain userName and password", 400);
+		if (users.ContainsKey(account.UserName))
+			return Error("User already exists", 409);
+		users[account.UserName] = new(account.Password, account.Roles ?? []);
+		return Results.Ok(new { username = account.UserName, roles = users[account.UserName].Roles });
+	}
+});
+
+app.MapDelete("/users/{userName}", (HttpRequest request, string userName) =>
+{
+	lock (gate)
+	{
+		var (_, refusal) = Authorize(request, superuser: true);
+		if (refusal != null)
+			return refusal;
+		if (!users.Remove(userName))
+			return Error("User not found", 404);
+		foreach (var token in sessions.Where(session => session.Value == userName).Select(session => session.Key).ToList())
+			sessions.Remove(token);
+		return Results.Ok(new { });
 	}
 });
 
@@ -145,7 +185,7 @@ app.Run();
 
 record User(string Password, string[] Roles);
 
-record Credentials(string? UserName, string? Password);
+record Account(string? UserName, string? Password, string[]? Roles);
 
 record Position(string Product, string LicensePlate, string Country);
 

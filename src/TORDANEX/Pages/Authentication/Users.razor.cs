@@ -34,13 +34,11 @@ public partial class Users : ComponentBase
 	private async Task OnSubmit()
 	{
 		error = null;
+		var r = addUserRequest;
 		try
 		{
-			users = null;
-
 			// Hiding the form before the await keeps a second submit from sending the same request
 			// again.
-			var r = addUserRequest;
 			addUserRequest = null;
 
 			await AuthService.AddUser(r, Navigation);
@@ -48,6 +46,8 @@ public partial class Users : ComponentBase
 		}
 		catch (Exception e)
 		{
+			// The form comes back with its values, the error under it.
+			addUserRequest = r;
 			error = e.Message;
 		}
 	}
