@@ -31,7 +31,7 @@ public class StatisticTests : AppTest
 	}
 
 	[Fact]
-	public void ClickOnARowStillLoadingSendsNoSecondRequest()
+	public async Task ClickOnARowStillLoadingSendsNoSecondRequest()
 	{
 		var details = new TaskCompletionSource<HttpResponseMessage>();
 		Reply = request => request.RequestUri!.AbsolutePath == "/boxstatistics" ? Json(Days) : details.Task;
@@ -39,7 +39,7 @@ public class StatisticTests : AppTest
 
 		page.Find("tbody tr").Click();
 		page.Find("tbody tr").Click();
-		details.SetResult(Json("[]").Result);
+		details.SetResult(await Json("[]"));
 
 		page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".modal")));
 		Assert.Equal(2, Requests.Count);
