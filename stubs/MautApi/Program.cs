@@ -23,16 +23,20 @@ var gate = new object();
 
 IResult Error(string message, int status) => Results.Json(new { error = message }, statusCode: status);
 
-// The signed-in user's name, or the error reply when the request may not pass.
-(string? UserName, IResult? Refusal) Authorize(HttpRequest request, bool superuser = false)
+// Under the lock: the answer for the signed-in user's name, or the error reply when the request
+// may not pass.
+IResult Signed(HttpRequest request, bool superuser, Func<string, IResult> answer)
 {
-	if (!request.Headers.TryGetValue("SessionToken", out var token))
-		return (null, Error("SessionToken header is missing", 401));
-	if (!sessions.TryGetValue(token.ToString(), out var userName))
-		return (null, Error("SessionToken is invalid", 401));
-	if (superuser && !users[userName].Roles.Contains("superuser"))
-		return (null, Error("Only a superuser may do this", 403));
-	return (userName, null);
+	lock (gate)
+	{
+		if (!request.Headers.TryGetValue("SessionToken", out var token))
+			return Error("SessionToken header is missing", 401);
+		if (!sessions.TryGetValue(token.ToString(), out var userName))
+			return Error("SessionToken is invalid", 401);
+		if (superuser && !users[userName].Roles.Contains("superuser"))
+			return Error("Only a superuser may do this", 403);
+		return answer(userName);
+	}
 }
 
 app.MapPost("/login", (Account credentials) =>
@@ -47,73 +51,42 @@ app.MapPost("/login", (Account credentials) =>
 	}
 });
 
-app.MapPost("/logout", (HttpRequest request) =>
+app.MapPost("/logout", (HttpRequest request) => Signed(request, false, _ =>
 {
-	lock (gate)
-	{
-		var (_, refusal) = Authorize(request);
-		sessions.Remove(request.Headers["SessionToken"].ToString());
-		return refusal ?? Results.Ok(new { });
-	}
-});
+	sessions.Remove(request.Headers["SessionToken"].ToString());
+	return Results.Ok(new { });
+}));
 
-app.MapGet("/currentuser", (HttpRequest request) =>
-{
-	lock (gate)
-	{
-		var (userName, refusal) = Authorize(request);
-		return refusal ?? Results.Ok(new { userName, roles = users[userName!].Roles });
-	}
-});
+app.MapGet("/currentuser", (HttpRequest request) => Signed(request, false, userName =>
+	Results.Ok(new { userName, roles = users[userName].Roles })));
 
-app.MapGet("/users", (HttpRequest request) =>
-{
-	lock (gate)
-	{
-		var (_, refusal) = Authorize(request, superuser: true);
-		return refusal ?? Results.Ok(users.Select(user => new { username = user.Key, user.Value.Roles }).ToList());
-	}
-});
+app.MapGet("/users", (HttpRequest request) => Signed(request, true, _ =>
+	Results.Ok(users.Select(user => new { username = user.Key, user.Value.Roles }).ToList())));
 
-app.MapPost("/users", (HttpRequest request, Account account) =>
+app.MapPost("/users", (HttpRequest request, Account account) => Signed(request, true, _ =>
 {
-	lock (gate)
-	{
-		var (_, refusal) = Authorize(request, superuser: true);
-		if (refusal != null)
-			return refusal;
-		if (string.IsNullOrEmpty(account.UserName) || string.IsNullOrEmpty(account.Password))
-			return Error("Request body must contain userName and password", 400);
-		if (users.ContainsKey(account.UserName))
-			return Error("User already exists", 409);
-		users[account.UserName] = new(account.Password, account.Roles ?? []);
-		return Results.Ok(new { username = account.UserName, roles = users[account.UserName].Roles });
-	}
-});
+	if (string.IsNullOrEmpty(account.UserName) || string.IsNullOrEmpty(account.Password))
+		return Error("Request body must contain userName and password", 400);
+	if (users.ContainsKey(account.UserName))
+		return Error("User already exists", 409);
+	users[account.UserName] = new(account.Password, account.Roles ?? []);
+	return Results.Ok(new { username = account.UserName, roles = users[account.UserName].Roles });
+}));
 
-app.MapDelete("/users/{userName}", (HttpRequest request, string userName) =>
+app.MapDelete("/users/{userName}", (HttpRequest request, string userName) => Signed(request, true, _ =>
 {
-	lock (gate)
-	{
-		var (_, refusal) = Authorize(request, superuser: true);
-		if (refusal != null)
-			return refusal;
-		if (!users.Remove(userName))
-			return Error("User not found", 404);
-		foreach (var token in sessions.Where(session => session.Value == userName).Select(session => session.Key).ToList())
-			sessions.Remove(token);
-		return Results.Ok(new { });
-	}
-});
+	if (!users.Remove(userName))
+		return Error("User not found", 404);
+	foreach (var token in sessions.Where(session => session.Value == userName).Select(session => session.Key).ToList())
+		sessions.Remove(token);
+	return Results.Ok(new { });
+}));
 
 app.MapPost("/assignboxtoorder", async (HttpRequest request) =>
 {
 	var json = await new StreamReader(request.Body).ReadToEndAsync();
-	lock (gate)
+	return Signed(request, false, userName =>
 	{
-		var (userName, refusal) = Authorize(request);
-		if (refusal != null)
-			return refusal;
 		AssignRequest? body;
 		try
 		{
@@ -147,7 +120,7 @@ app.MapPost("/assignboxtoorder", async (HttpRequest request) =>
 		if (!order.Pickup && !body.Force)
 			return Error("Order is not a pickup order", 412);
 
-		var assignment = new Assignment(order.OrderNumber, body.Obu, userName!, DateTime.Now);
+		var assignment = new Assignment(order.OrderNumber, body.Obu, userName, DateTime.Now);
 		data.Assignments.Add(assignment);
 		return Results.Ok(new
 		{
@@ -158,28 +131,16 @@ app.MapPost("/assignboxtoorder", async (HttpRequest request) =>
 			timeStamp = assignment.Time,
 			boxesOpen = positions.Count - served - 1
 		});
-	}
+	});
 });
 
-app.MapGet("/boxstatistics", (HttpRequest request) =>
-{
-	lock (gate)
-	{
-		var (_, refusal) = Authorize(request, superuser: true);
-		return refusal ?? Results.Ok(data.Assignments.GroupBy(a => a.Time.Date).OrderBy(day => day.Key)
-			.Select(day => new { date = day.Key, count = day.Count() }).ToList());
-	}
-});
+app.MapGet("/boxstatistics", (HttpRequest request) => Signed(request, true, _ =>
+	Results.Ok(data.Assignments.GroupBy(a => a.Time.Date).OrderBy(day => day.Key)
+		.Select(day => new { date = day.Key, count = day.Count() }).ToList())));
 
-app.MapGet("/boxstatistics/{day}", (HttpRequest request, DateOnly day) =>
-{
-	lock (gate)
-	{
-		var (_, refusal) = Authorize(request, superuser: true);
-		return refusal ?? Results.Ok(data.Assignments.Where(a => DateOnly.FromDateTime(a.Time) == day)
-			.Select(a => new { a.Time, a.Obu, a.Username }).ToList());
-	}
-});
+app.MapGet("/boxstatistics/{day}", (HttpRequest request, DateOnly day) => Signed(request, true, _ =>
+	Results.Ok(data.Assignments.Where(a => DateOnly.FromDateTime(a.Time) == day)
+		.Select(a => new { a.Time, a.Obu, a.Username }).ToList())));
 
 app.Run();
 
