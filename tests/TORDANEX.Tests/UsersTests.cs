@@ -48,11 +48,12 @@ public class UsersTests : AppTest
 	}
 
 	[Fact]
-	public void ServiceErrorOnAddIsShownUnderTheForm()
+	public void ServiceErrorOnAddOrDeleteKeepsTheListAndIsShownUnderTheForm()
 	{
 		var reply = Reply;
 		Reply = request => request.Method == HttpMethod.Post
 			? Json("""{"error":"User already exists"}""", HttpStatusCode.Conflict)
+			: request.Method == HttpMethod.Delete ? Task.Run(() => Json("""{"error":"User not found"}""", HttpStatusCode.NotFound))
 			: reply(request);
 		var page = Render<Users>();
 
@@ -60,6 +61,11 @@ public class UsersTests : AppTest
 
 		page.WaitForAssertion(() => Assert.Equal("User already exists", page.Find("form label.text-danger").TextContent));
 		Assert.Equal("anna", page.Find("#inputUsername").GetAttribute("value"));
+		Assert.Equal(2, page.FindAll("tbody tr").Count);
+
+		page.Find("tbody button").Click();
+		page.Find(".modal button.btn-primary").Click();
+		page.WaitForAssertion(() => Assert.Equal("User not found", page.Find("form label.text-danger").TextContent));
 		Assert.Equal(2, page.FindAll("tbody tr").Count);
 	}
 }

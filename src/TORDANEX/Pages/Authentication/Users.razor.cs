@@ -55,6 +55,7 @@ public partial class Users : ComponentBase
 	private async Task OnDelete(string username)
 	{
 		error = null;
+		var list = users;
 		try
 		{
 			users = null;
@@ -71,7 +72,10 @@ public partial class Users : ComponentBase
 		}
 		catch (Exception e)
 		{
+			// The list comes back as it was.
+			users = list;
 			error = e.Message;
+			StateHasChanged();
 		}
 	}
 
