@@ -46,6 +46,7 @@ public class IndexTests : AppTest
 
 		Assign(page, "10006");
 		page.WaitForAssertion(() => page.Find("#checkForce").Change(true));
+		Assert.False(page.Find("label[for=checkForce]").ClassList.Contains("sr-only"));
 		Reply = _ => Json(Success);
 		page.Find("form").Submit();
 

@@ -172,7 +172,6 @@ namespace TORDANEX.Pages
 				form.AddMarkupContent(70, "<br>\n");
 				form.OpenElement(71, "label");
 				form.AddAttribute(72, "for", "checkForce");
-				form.AddAttribute(73, "class", "sr-only");
 				form.AddMarkupContent(74, "Trotzdem zuweisen\n");
 				form.OpenComponent<InputCheckbox>(75);
 				form.AddAttribute(76, "id", "checkForce");
