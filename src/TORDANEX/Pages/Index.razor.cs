@@ -66,7 +66,7 @@ namespace TORDANEX.Pages
 			builder.AddAttribute(7, "style", "width:50%;");
 			builder.OpenComponent<EditForm>(8);
 			builder.AddAttribute(9, "class", "form-signin");
-			builder.AddAttribute(10, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, new Func<Task>(OnSubmit)));
+			builder.AddAttribute(10, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, OnSubmit));
 			builder.AddAttribute(11, "Model", assignBoxRequest);
 			// The EditContext argument is not used. The form body comes from BuildFormContent,
 			// which reads the fields directly.
@@ -323,7 +323,6 @@ namespace TORDANEX.Pages
 		{
 			assignBoxResponse = null;
 			StateHasChanged();
-			await Task.CompletedTask;
 			if (inputOrderNumber?.Element != null)
 			{
 				await inputOrderNumber.Element.Value.FocusAsync();
