@@ -36,8 +36,8 @@ public partial class Statistic : ComponentBase
             statistic = await AuthService.SendRequest<BoxStatistic[]>(HttpMethod.Get, "boxstatistics", Navigation);
             // Semicolon-separated with German date format, e.g. a day with 42 uses gives the line
             // "05.03.2024;42" under the header "Datum;Anzahl".
-            var sw = "Datum;Anzahl" + Environment.NewLine + string.Join(Environment.NewLine, statistic.Select(s => $"{s.Date:dd.MM.yyyy};{s.Count}"));
-            csvHref = "data:text/csv;base64," + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(sw));
+            var csv = "Datum;Anzahl" + Environment.NewLine + string.Join(Environment.NewLine, statistic.Select(s => $"{s.Date:dd.MM.yyyy};{s.Count}"));
+            csvHref = "data:text/csv;base64," + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(csv));
         }
         catch (Exception e)
         {
