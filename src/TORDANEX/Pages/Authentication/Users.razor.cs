@@ -34,20 +34,20 @@ public partial class Users : ComponentBase
 	private async Task OnSubmit()
 	{
 		error = null;
-		var r = addUserRequest;
+		var request = addUserRequest;
 		try
 		{
 			// Hiding the form before the await keeps a second submit from sending the same request
 			// again.
 			addUserRequest = null;
 
-			await AuthService.AddUser(r, Navigation);
+			await AuthService.AddUser(request, Navigation);
 			users = await AuthService.GetUsers(Navigation);
 		}
 		catch (Exception e)
 		{
 			// The form comes back with its values, the error under it.
-			addUserRequest = r;
+			addUserRequest = request;
 			error = e.Message;
 		}
 	}
